@@ -18,13 +18,14 @@ namespace SilverlightWeb.portlets.Silverlight_sample
                     handleDownload(context);
                     return;
                 }
-                context.Response.Status = "Request mode: " + mode + " not supported.";
+                context.Response.StatusCode = 500;
+                context.Response.StatusDescription = "Request mode: " + mode + " not supported.";
             }
             catch (Exception e)
             {
-                context.Response.Status = e.Message;
+                context.Response.StatusCode = 500;
+                context.Response.StatusDescription = e.Message;
             }
-            context.Response.StatusCode = 500;
         }
 
         public bool IsReusable
@@ -63,7 +64,9 @@ namespace SilverlightWeb.portlets.Silverlight_sample
             }
             catch (Exception e)
             {
-                context.Response.Status = e.Message;
+                context.Response.StatusCode = 500;
+                context.Response.StatusDescription = e.Message;
+                return;
             }
             context.Response.StatusCode = 500;
         }

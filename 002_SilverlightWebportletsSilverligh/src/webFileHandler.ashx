@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="SilverlightWeb.portlets.Silverlight_sample.webFileHandler" %>
