@@ -9,6 +9,7 @@ fcgi_port=${FCGI_PORT:-$((port + 1))}
 [ -f "$site/bin/SilverlightWeb.dll" ] || dotnet build "$site/SilverlightWeb.csproj"
 [ -f "$site/App_Data/media.mdf" ] || bash "$here/../stubs/SqlServer/setup.sh" "$site/App_Data/media.sql" "$site/App_Data/media.mdf"
 tmp=$(mktemp -d)
+chmod 755 "$tmp"
 cat > "$tmp/nginx.conf" <<CONF
 daemon off;
 pid $tmp/nginx.pid;

@@ -40,7 +40,7 @@ namespace Tests
 
     public class SiteTests : IClassFixture<SiteFixture>
     {
-        private static readonly byte[] Bytes = Enumerable.Range(0, 250).Select(i => (byte)i).ToArray();
+        private static readonly byte[] Bytes = Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray();
         private readonly HttpClient http;
 
         public SiteTests(SiteFixture site)
@@ -131,6 +131,7 @@ namespace Tests
             Assert.Equal(Bytes, DBTool.getFileContent(Stored(name).id.ToString()));
             File.WriteAllBytes(path, new byte[0]);
             Assert.Equal("Empty File", Assert.Throws<ApplicationException>(() => DBTool.sendToDb(path, name, "clip")).Message);
+            File.Delete(path);
         }
 
         [Fact]
