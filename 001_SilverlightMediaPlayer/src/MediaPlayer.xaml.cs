@@ -86,6 +86,7 @@ namespace SilverlightMediaPlayer
             // Unchecking means the next click checks the button, and PlayMedia then starts
             // playback.
             playBtn.IsChecked = false;
+            playBtn.Content = playBtnContent;
         }
         private void PauseMedia(object sender, RoutedEventArgs e)
         {
@@ -119,6 +120,10 @@ namespace SilverlightMediaPlayer
         {
             if (inRenderingEvent) return;
             videoSeek(videoSlider.Value);
+        }
+        private void volumnSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            media.Volume = volumnSlider.Value;
         }
         /// <summary>
         /// video slider value changed, do some operation of the media.
