@@ -102,7 +102,6 @@ namespace System.Data.SqlClient
 
         public object Value
         {
-            get { return sqlite.Value; }
             set { sqlite.Value = value; }
         }
     }
