@@ -58,6 +58,8 @@ namespace Tests
         {
             Assert.IsType<MediaPlayer>(plugin.Application.RootVisual);
             AssertAbleToPlay(false);
+            plugin.Application.UnhandledException += (sender, e) => throw e.ExceptionObject;
+            plugin.Frame();
         }
 
         [Fact]

@@ -44,7 +44,8 @@ namespace SilverlightMediaPlayer
             // Set while the slider is moved in code, so videoSlider_ValueChanged ignores the
             // change instead of seeking back to a whole second on every frame.
             inRenderingEvent = true;
-            TimeSpan duration = media.NaturalDuration.TimeSpan;
+            // An unknown duration, before media opens or for a live stream, counts as zero.
+            TimeSpan duration = media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero;
             // A zero duration would divide by zero, so the slider and clock stay as they are until
             // a duration is known.
             if (duration.TotalSeconds > 0)
@@ -131,7 +132,7 @@ namespace SilverlightMediaPlayer
         void videoSeek(double p)
         {
             if (inRenderingEvent) return;
-            TimeSpan duration = media.NaturalDuration.TimeSpan;
+            TimeSpan duration = media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero;
             // The position is cut to whole seconds, e.g. 0.255 of 120 s gives 30.6 and seeks to 30
             // s.
             int ncs = (int)(duration.TotalSeconds * p);
@@ -161,6 +162,7 @@ namespace SilverlightMediaPlayer
             isPlaying = autoPlay;
             // Setting IsChecked in code does not raise Click, so PlayMedia is not called here.
             playBtn.IsChecked = (isPlaying);
+            playBtn.Content = isPlaying ? "Pause" : playBtnContent;
             stopBtn.IsEnabled = true;
         }
 
@@ -204,7 +206,7 @@ namespace SilverlightMediaPlayer
         {
             resetMediaSize();
             fileInfo.Content = "Playing "+playingFileName;
-            totalTimeBlock.Text = formatTime(media.NaturalDuration.TimeSpan);
+            totalTimeBlock.Text = formatTime(media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero);
             media.BufferingProgressChanged += new RoutedEventHandler(media_BufferingProgressChanged); 
             ableToPlay(true);
         }

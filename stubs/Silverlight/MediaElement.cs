@@ -48,7 +48,7 @@ namespace System.Windows.Controls
             get
             {
                 TimeSpan at = CurrentState == MediaElementState.Playing ? position + (DateTime.UtcNow - positionSince) : position;
-                return at < NaturalDuration.TimeSpan ? at : NaturalDuration.TimeSpan;
+                return NaturalDuration.HasTimeSpan && at > NaturalDuration.TimeSpan ? NaturalDuration.TimeSpan : at;
             }
             set
             {

@@ -96,7 +96,7 @@ namespace SilverlightPlugin
                 if (named.Value is ToggleButton toggle) screen.Append(" checked=" + toggle.IsChecked);
                 if (named.Value is UIElement element) screen.Append(" visibility=" + element.Visibility);
                 if (named.Value is MediaElement media)
-                    screen.AppendFormat(" state={0} position={1} duration={2} volume={3}", media.CurrentState, media.Position, media.NaturalDuration.TimeSpan, media.Volume);
+                    screen.AppendFormat(" state={0} position={1} duration={2} volume={3}", media.CurrentState, media.Position, media.NaturalDuration, media.Volume);
                 screen.AppendLine();
             }
             return screen.ToString();

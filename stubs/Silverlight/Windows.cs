@@ -124,14 +124,26 @@ namespace System.Windows
 
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
 
+    /// <summary>
+    /// Holds no time span while it is unknown, as before media opens: TimeSpan then throws.
+    /// </summary>
     public struct Duration
     {
+        private readonly TimeSpan? timeSpan;
+
         public Duration(TimeSpan timeSpan)
         {
-            TimeSpan = timeSpan;
+            this.timeSpan = timeSpan;
         }
 
-        public TimeSpan TimeSpan { get; private set; }
+        public bool HasTimeSpan { get { return timeSpan.HasValue; } }
+
+        public TimeSpan TimeSpan { get { return timeSpan.Value; } }
+
+        public override string ToString()
+        {
+            return timeSpan.ToString();
+        }
     }
 
     public enum GridUnitType { Auto, Pixel, Star }
