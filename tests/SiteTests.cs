@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -70,7 +71,7 @@ namespace Tests
 
         private static string Link(FileInfo file)
         {
-            return "href=\"http://127.0.0.1:18090/webFileHandler.ashx?mode=download_" + file.id + "\" visible=\"false\" style=\"visibility:hidden\" >" + file.name + "</a>";
+            return "href=\"http://127.0.0.1:18090/webFileHandler.ashx?mode=download_" + file.id + "\" visible=\"false\" style=\"visibility:hidden\" >" + WebUtility.HtmlEncode(file.name) + "</a>";
         }
 
         [Fact]
@@ -84,7 +85,7 @@ namespace Tests
         [Fact]
         public void UploadStoresTheFileAndListsIt()
         {
-            string name = Guid.NewGuid() + ".bin";
+            string name = "<i>" + Guid.NewGuid() + ".bin";
             string page = Upload(name);
             FileInfo file = Stored(name);
             Assert.Equal(name, file.description);

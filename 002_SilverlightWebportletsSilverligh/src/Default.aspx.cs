@@ -29,7 +29,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
         private static String dbConn = System.Configuration.ConfigurationManager.ConnectionStrings["MyDbConn"].ToString();
 
         public static void sendToDb(String filePath, String fileName, String desc) {
-            System.IO.FileStream fileIn = System.IO.File.OpenRead(filePath);
+            using (System.IO.FileStream fileIn = System.IO.File.OpenRead(filePath)) {
 	        if (fileIn.Length == 0) {
 	            throw new ApplicationException("Empty File");
 	        }
@@ -38,6 +38,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
 	        sendToDb(file, fileName, desc);
             reader.Close();
             fileIn.Close();
+            }
 
 	    }
 
@@ -111,7 +112,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
 	            throw new ApplicationException("Invalid file name");
 	        }
 
-            FileStream newFile = new FileStream(fileName2, FileMode.Create, FileAccess.Write);
+            using (FileStream newFile = new FileStream(fileName2, FileMode.Create, FileAccess.Write)) {
 	        bWrite = new BinaryWriter(newFile);
 
 	        // Set the starting position of the data stream and the length of the data stream
@@ -131,6 +132,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
                 bWrite.Flush();
                 bWrite.Close();
                 newFile.Close();
+            }
 	    }
             resultSet.Close();
             conn.Close();

@@ -43,7 +43,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample.UserControl
             String handler = "webFileHandler.ashx";
             List<FileInfo> list = DBTool.getfileInfos();
 
-            String url_base = HttpContext.Current.Request.Url.ToString();
+            String url_base = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Path);
             
 
             if (handler != null)
@@ -60,7 +60,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample.UserControl
             foreach (FileInfo file in list)
             {
                 file.url = url_base + "?mode=download_" + file.id;
-                urls += "<a name=\"videoUrl\" href=\"" + file.url + "\" visible=\"false\" style=\"visibility:hidden\" >" + file.name + "</a>";
+                urls += "<a name=\"videoUrl\" href=\"" + file.url + "\" visible=\"false\" style=\"visibility:hidden\" >" + HttpUtility.HtmlEncode(file.name) + "</a>";
             }
 
             urlList.Text = this.urls;
