@@ -44,8 +44,7 @@ namespace SilverlightMediaPlayer
             // Set while the slider is moved in code, so videoSlider_ValueChanged ignores the
             // change instead of seeking back to a whole second on every frame.
             inRenderingEvent = true;
-            // An unknown duration, before media opens or for a live stream, counts as zero.
-            TimeSpan duration = media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero;
+            TimeSpan duration = knownDuration();
             // A zero duration would divide by zero, so the slider and clock stay as they are until
             // a duration is known.
             if (duration.TotalSeconds > 0)
@@ -56,6 +55,13 @@ namespace SilverlightMediaPlayer
                 currentTimeBlock.Text = formatTime(media.Position);
             }
             inRenderingEvent = false;
+        }
+        /// <summary>
+        /// An unknown duration, before media opens or for a live stream, counts as zero.
+        /// </summary>
+        private TimeSpan knownDuration()
+        {
+            return media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero;
         }
         private static string formatTime(TimeSpan ts)
         {
@@ -132,7 +138,7 @@ namespace SilverlightMediaPlayer
         void videoSeek(double p)
         {
             if (inRenderingEvent) return;
-            TimeSpan duration = media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero;
+            TimeSpan duration = knownDuration();
             // The position is cut to whole seconds, e.g. 0.255 of 120 s gives 30.6 and seeks to 30
             // s.
             int ncs = (int)(duration.TotalSeconds * p);
@@ -206,7 +212,7 @@ namespace SilverlightMediaPlayer
         {
             resetMediaSize();
             fileInfo.Content = "Playing "+playingFileName;
-            totalTimeBlock.Text = formatTime(media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.Zero);
+            totalTimeBlock.Text = formatTime(knownDuration());
             media.BufferingProgressChanged += new RoutedEventHandler(media_BufferingProgressChanged); 
             ableToPlay(true);
         }
