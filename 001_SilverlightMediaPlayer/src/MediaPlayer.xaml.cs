@@ -141,8 +141,8 @@ namespace SilverlightMediaPlayer
             TimeSpan duration = knownDuration();
             // The position is cut to whole seconds, e.g. 0.255 of 120 s gives 30.6 and seeks to 30
             // s.
-            int ncs = (int)(duration.TotalSeconds * p);
-            media.Position = new TimeSpan(0, 0, ncs);
+            int seconds = (int)(duration.TotalSeconds * p);
+            media.Position = new TimeSpan(0, 0, seconds);
         }
         private void btnFull_Click(object sender, RoutedEventArgs e)
         {
@@ -167,7 +167,7 @@ namespace SilverlightMediaPlayer
             media.AutoPlay = autoPlay;
             isPlaying = autoPlay;
             // Setting IsChecked in code does not raise Click, so PlayMedia is not called here.
-            playBtn.IsChecked = (isPlaying);
+            playBtn.IsChecked = isPlaying;
             playBtn.Content = isPlaying ? "Pause" : playBtnContent;
             stopBtn.IsEnabled = true;
         }

@@ -57,7 +57,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
                     return true;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -87,7 +87,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
 	    long retval;
 
 
-        String fileName2 = null;
+        String filePath = null;
 
         SqlConnection conn = new SqlConnection(dbConn);
 
@@ -103,16 +103,16 @@ namespace SilverlightWeb.portlets.Silverlight_sample
         if (resultSet.Read())
 	    {
                 String fileName = Path.GetFileName((String) resultSet[0]);
-	        fileName2 = Path.Combine(tempPath, fileName);
+	        filePath = Path.Combine(tempPath, fileName);
 
 	        String baseDir = Path.GetFullPath(String.IsNullOrEmpty(tempPath) ? "." : tempPath)
 	            .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-	        if (String.IsNullOrEmpty(fileName) || !Path.GetFullPath(fileName2).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+	        if (String.IsNullOrEmpty(fileName) || !Path.GetFullPath(filePath).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
 	        {
 	            throw new ApplicationException("Invalid file name");
 	        }
 
-            using (FileStream newFile = new FileStream(fileName2, FileMode.Create, FileAccess.Write)) {
+            using (FileStream newFile = new FileStream(filePath, FileMode.Create, FileAccess.Write)) {
 	        bWrite = new BinaryWriter(newFile);
 
 	        // Set the starting position of the data stream and the length of the data stream
@@ -143,7 +143,7 @@ namespace SilverlightWeb.portlets.Silverlight_sample
 	}
 	
 
-	return fileName2;
+	return filePath;
     }
 
 
@@ -202,7 +202,6 @@ namespace SilverlightWeb.portlets.Silverlight_sample
 
             List<FileInfo> fileList = new List<FileInfo>();
             
-            String dbconn = System.Configuration.ConfigurationManager.ConnectionStrings["MyDbConn"].ToString();
             using (SqlConnection connection = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["MyDbConn"].ToString()))
             {               
                 SqlCommand command = new SqlCommand(@"SELECT id, fileName, description FROM media", connection);
