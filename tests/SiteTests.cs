@@ -14,8 +14,8 @@ namespace Tests
 {
     public class SiteFixture : IDisposable
     {
-        public static readonly string Site = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_SilverlightWebportletsSilverligh"));
-        public readonly HttpClient Http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:18090/") };
+        public static readonly string Site = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SilverlightWeb"));
+        public readonly HttpClient Http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:18090/portlets/Silverlight_sample/") };
         private readonly Process server;
 
         public SiteFixture()
@@ -30,7 +30,7 @@ namespace Tests
                 Thread.Sleep(500);
             }
             // DBTool works on the site's own database.
-            AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(Site, "src/App_Data"));
+            AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(Site, "App_Data"));
         }
 
         public void Dispose()
@@ -69,9 +69,9 @@ namespace Tests
             return DBTool.getfileInfos().Single(f => f.name == name);
         }
 
-        private static string Link(FileInfo file)
+        private string Link(FileInfo file)
         {
-            return "href=\"http://127.0.0.1:18090/webFileHandler.ashx?mode=download_" + file.id + "\" visible=\"false\" style=\"visibility:hidden\" >" + WebUtility.HtmlEncode(file.name) + "</a>";
+            return "href=\"" + http.BaseAddress + "webFileHandler.ashx?mode=download_" + file.id + "\" visible=\"false\" style=\"visibility:hidden\" >" + WebUtility.HtmlEncode(file.name) + "</a>";
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Default.aspx.cs" Inherits="SilverlightWeb.portlets.Silverlight_sample.VideoPortlet" %>
-<%@ Register TagPrefix="uc" TagName="Video" Src="~/UserControl/VideoWebUserControl.ascx" %>
+<%@ Register TagPrefix="uc" TagName="Video" Src="UserControl/VideoWebUserControl.ascx" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">

@@ -2,12 +2,11 @@
 # Starts the portlet site on 127.0.0.1:$PORT (default 8080): fastcgi-mono-server4 behind nginx.
 # Builds the site and makes its database first when they are missing. Runs until stopped.
 set -e
-here=$(cd "$(dirname "$0")" && pwd)
-site=$here/src
+site=$(cd "$(dirname "$0")" && pwd)
 port=${PORT:-8080}
 fcgi_port=${FCGI_PORT:-$((port + 1))}
 [ -f "$site/bin/SilverlightWeb.dll" ] || dotnet build "$site/SilverlightWeb.csproj"
-[ -f "$site/App_Data/media.mdf" ] || bash "$here/../stubs/SqlServer/setup.sh" "$site/App_Data/media.sql" "$site/App_Data/media.mdf"
+[ -f "$site/App_Data/media.mdf" ] || bash "$site/../stubs/SqlServer/setup.sh" "$site/App_Data/media.sql" "$site/App_Data/media.mdf"
 tmp=$(mktemp -d)
 chmod 755 "$tmp"
 cat > "$tmp/nginx.conf" <<CONF
@@ -36,5 +35,5 @@ CONF
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port &
 nginx -c "$tmp/nginx.conf" &
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$tmp"' EXIT
-echo "Portlet page: http://127.0.0.1:$port/Default.aspx"
+echo "Portlet page: http://127.0.0.1:$port/portlets/Silverlight_sample/Default.aspx"
 wait
